@@ -1,4 +1,3 @@
-using GALMEZA.CommonModels.Database;
 using GALMEZA.Settings.Database.Models;
 using GALMEZA.Settings.Database.Utils;
 using Microsoft.Extensions.Configuration;

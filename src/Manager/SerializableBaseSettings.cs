@@ -73,7 +73,7 @@ namespace GALMEZA.Settings.Manager;
             => typeof(SerializableBaseSettings);
 
         [JsonProperty(_appLanguageNodePath)]
-        [JsonDefaultValue("es-MX", writeToJson: false)] // default: "es-MX"
+        [JsonDefaultValue("es-MX", false)] // default: "es-MX"
         public string LanguageStr
         {
             get => _languageStr;

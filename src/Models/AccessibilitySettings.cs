@@ -18,7 +18,7 @@ namespace GALMEZA.Settings.Models
         #endregion FIELDS
 
         #region PROPERTIES
-        [JsonDefaultValue(_defaultFontSizeType, notNull: false)]
+        [JsonDefaultValue(_defaultFontSizeType, false)]
         public FontSizeType FontSizeType { get => _fontSizeType; set => SetProperty(ref _fontSizeType, value); }
         #endregion PROPERTIES
 

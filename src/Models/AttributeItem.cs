@@ -1,5 +1,3 @@
-using GALMEZA.Model;
-using GALMEZA.Settings.Models.Nodes;
 
 
 namespace GALMEZA.Settings.Models;

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using static GALMEZA.Logging.Logger;
 
 namespace GALMEZA.Settings.Models
 {

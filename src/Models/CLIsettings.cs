@@ -4,7 +4,6 @@ using GALMEZA.Settings.Serialization;
 using Newtonsoft.Json;
 
 
-using static GALMEZA.Logging.Logger;
 
 namespace GALMEZA.Settings.Models
 {

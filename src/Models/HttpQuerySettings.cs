@@ -1,7 +1,5 @@
 using GALMEZA.MVVM;
-using GALMEZA.Settings.Models.Nodes;
 using GALMEZA.Settings.Serialization;
-using GALMEZA.Settings.Serialization.JsonSettingsFiles;
 using Newtonsoft.Json;
 
 

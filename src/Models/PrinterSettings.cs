@@ -1,8 +1,6 @@
 using GALMEZA.MVVM;
 using GALMEZA.Settings.Attributes;
-using GALMEZA.Settings.Models.Nodes;
 using GALMEZA.Settings.Serialization;
-using GALMEZA.Settings.Serialization.JsonSettingsFiles;
 using Newtonsoft.Json;
 
 

@@ -2,9 +2,7 @@ using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.Extensions;
 using GALMEZA.MVVM;
 using GALMEZA.Settings.Attributes;
-using GALMEZA.Settings.Models.Nodes;
 using GALMEZA.Settings.Serialization;
-using GALMEZA.Settings.Serialization.JsonSettingsFiles;
 using GALMEZA.Utilities;
 
 using Newtonsoft.Json;
