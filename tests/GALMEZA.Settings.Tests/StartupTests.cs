@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Globalization;
+using System.IO.Pipes;
 using GALMEZA.Settings.Manager;
 using GALMEZA.Settings.Startup;
 using Xunit;
@@ -29,6 +31,59 @@ namespace GALMEZA.Settings.Tests
             {
                 Directory.SetCurrentDirectory(previousDirectory);
             }
+        }
+
+        [Fact]
+        public void SecondInstance_HandsItsCommandLineToTheFirstOverThePipeAndExits()
+        {
+            var pipeName = "galmeza-" + Guid.NewGuid().ToString("N");
+            // The example's mutex is named after its process, so this test is the first instance.
+            using var mutex = new Mutex(true, "SettingsExample", out bool created);
+            Assert.True(created);
+            try
+            {
+                using var server = new NamedPipeServerStream(pipeName, PipeDirection.In);
+                var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "SettingsExample"))
+                {
+                    ArgumentList = { "--single-instance", pipeName },
+                    WorkingDirectory = TestSetup.NewTemporaryFolder(),
+                };
+                using var example = Process.Start(start)!;
+
+                Assert.True(server.WaitForConnectionAsync().Wait(TimeSpan.FromSeconds(30)));
+                var message = new StreamReader(server).ReadToEnd();
+                Assert.True(example.WaitForExit(30_000));
+                Assert.Equal(0, example.ExitCode);
+                Assert.EndsWith($"?--single-instance?{pipeName}?", message);
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
+        }
+
+        [Fact]
+        public void Explore_WithTheStandInOnPath_RunsOnTheAppDataFolder()
+        {
+            var folder = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(folder.FullName, "stubs", "bin", "explorer.exe")))
+            {
+                folder = folder.Parent!;
+            }
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(folder.FullName, "stubs", "bin") + Path.PathSeparator + path);
+            try
+            {
+                AppDataPath.Explore();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            var filename = AppDataPath.GetFilename("settings.json");
+            Assert.StartsWith(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!, filename);
+            Assert.True(Directory.Exists(Path.GetDirectoryName(filename)));
         }
     }
 }
