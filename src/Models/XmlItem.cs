@@ -91,7 +91,7 @@ namespace GALMEZA.Settings.Models
 
         /// <summary>
         /// Throws if an attribute names a node that is not in the path. If it also gives a Level,
-        /// that level must equal a zero-based index of that name in nodeNames.
+        /// the node at that level, counted from 1 as BuildFullNodePath does, must bear that name.
         /// </summary>
         private void ValidateDeclaredAttributes(List<string> nodeNames, List<AttributeItem> describedAttributes)
         {
@@ -108,10 +108,7 @@ namespace GALMEZA.Settings.Models
                 var nodeLevelnDeclaredAttribute = attribute.SelectedNode.Level;
                 if (nodeLevelnDeclaredAttribute != null)
                 {
-                    // This index is zero-based, while BuildFullNodePath and
-                    // AddNodesToDescribedFile count levels from 1 and 2. The same Level value may
-                    // therefore select a different node in each of these places.
-                    var levelExists = hasNode.Select(x => nodeNames.IndexOf(x)).ToList().Contains(nodeLevelnDeclaredAttribute.Value);
+                    var levelExists = nodeNames.ElementAtOrDefault(nodeLevelnDeclaredAttribute.Value - 1) == attribute.SelectedNode.Name;
                     if (!levelExists)
                     {
                         throw new Exception($"Any node named \"{attribute.SelectedNode.Name}\" has level {nodeLevelnDeclaredAttribute.Value} in described path \"{NodePath}\"");
@@ -364,9 +361,9 @@ namespace GALMEZA.Settings.Models
 
             foreach (var matchingAttribute in filteredAttributesOnNode)
             {
-                // The value goes into the predicate as-is, with no quotes. A string value is
-                // therefore read as a child element name, not as a literal.
-                resultNode.Append($"[@{matchingAttribute.Name}={matchingAttribute.Value}]");
+                // The value goes into the predicate as a quoted literal, which also matches
+                // numeric attribute values.
+                resultNode.Append($"[@{matchingAttribute.Name}='{matchingAttribute.Value}']");
             }
 
             return resultNode.ToString();
@@ -379,21 +376,22 @@ namespace GALMEZA.Settings.Models
         private static void AddNodesToDescribedFile<T>(XElement xelem, string nodePath, XmlItem<T> item)
         {
             // nodePath here is the built XPath, so segments can include predicates such as
-            // "B[@id=1]". Those segments are used as element names and in the XPath.
+            // "B[@id='1']". The whole segment is used in the XPath, and the name before the
+            // predicate as the element name.
             var nodeNames = Regex.Split(nodePath, "/").ToList();
 
             var fullPath = string.Empty;
-            int nodeLevel = 1;
+            int nodeLevel = 0;
             foreach (var nodeName in nodeNames)
             {
-                // The level is incremented before the empty leading segment is skipped, so the
-                // first real node gets level 2. Attribute Level matching here is offset from
-                // BuildFullNodePath.
-                nodeLevel += 1;
+                // The empty leading segment is skipped before counting, so levels count from 1
+                // as in BuildFullNodePath.
                 if (string.IsNullOrEmpty(nodeName))
                 {
                     continue;
                 }
+                nodeLevel += 1;
+                var elementName = nodeName.Split('[')[0];
 
                 var parentPath = fullPath;
                 fullPath = fullPath + "/" + nodeName;
@@ -407,11 +405,11 @@ namespace GALMEZA.Settings.Models
                 }
 
                 var parentElement = !string.IsNullOrEmpty(parentPath) ? xelem.XPathSelectElement(parentPath) : xelem;
-                XElement node = new XElement(nodeName ?? "");
+                XElement node = new XElement(elementName);
 
                 // Only an element whose name equals NodeName gets the default value. Intermediate
                 // elements are created empty.
-                if (string.Compare(nodeName, item.NodeName) == 0)
+                if (string.Compare(elementName, item.NodeName) == 0)
                 {
                     if (typeof(T) == typeof(string) && item.DefaultValue == null)
                     {
@@ -428,7 +426,7 @@ namespace GALMEZA.Settings.Models
                 if (item.Attributes != null && item.Attributes.Count > 0)
                 {
                     foreach (var attribute in item.Attributes
-                        .Where(x => string.Compare(x.SelectedNode.Name, nodeName) == 0)
+                        .Where(x => string.Compare(x.SelectedNode.Name, elementName) == 0)
                         .ToList())
                     {
                         if (attribute.SelectedNode.Level is int level)
