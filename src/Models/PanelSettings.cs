@@ -117,8 +117,8 @@ public static class PanelSettings
     }
 
     /// <summary>
-    /// Overlays validated execution topology onto a clone of the scan object. Neither input is
-    /// mutated.
+    /// Overlays execution topology onto a clone of the scan object and validates the result, so
+    /// either tree may hold the topology. Neither input is mutated.
     /// </summary>
     public static JObject? Compose(JToken? execution, JToken? scan)
     {
@@ -127,7 +127,6 @@ public static class PanelSettings
         // Without execution data, the scan object is returned unvalidated.
         if (executionObject is null)
             return scanObject;
-        ValidateTopology(executionObject);
 
         // Preserve every complete serialized scan parameter in addition to
         // its execution topology; relying on its typed Dto drops parsers and
@@ -148,6 +147,7 @@ public static class PanelSettings
                 composed[name] = value.DeepClone();
             }
         }
+        ValidateTopology(composed);
         return composed;
     }
 

@@ -105,7 +105,7 @@ namespace GALMEZA.Settings.Startup
             OnMutexIsTaken = onMutexTaken;
         }
 
-        public static bool HasMutex() => _appMutex == null;
+        public static bool HasMutex() => _appMutex != null;
 
         /// <summary>
         /// The crash handler goes first so failures in later steps reach it. The mutex is checked

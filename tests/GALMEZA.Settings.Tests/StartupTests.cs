@@ -26,6 +26,7 @@ namespace GALMEZA.Settings.Tests
                 Assert.Equal("galmeZa Octopus", SettingsManager.Instance.TesterSettings.Name);
                 Assert.Equal(8, SettingsManager.Instance.AccessZonesSettings.Count);
                 Assert.Equal("es-MX", CultureInfo.CurrentCulture.Name);
+                Assert.True(AppStartupBase<BasicAppStartupSettings>.HasMutex());
             }
             finally
             {
