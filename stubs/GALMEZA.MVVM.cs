@@ -13,16 +13,7 @@ namespace GALMEZA.MVVM
         /// Stores the value and raises PropertyChanged for the calling property when it changed.
         /// </summary>
         protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return false;
-            }
-
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            return true;
-        }
+            => Bindable.SetProperty(this, PropertyChanged, ref field, value, propertyName);
     }
 
     public abstract record BindableRecordBase : INotifyPropertyChanged
@@ -33,6 +24,17 @@ namespace GALMEZA.MVVM
         /// Stores the value and raises PropertyChanged for the calling property when it changed.
         /// </summary>
         protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
+            => Bindable.SetProperty(this, PropertyChanged, ref field, value, propertyName);
+
+        // Subscribers are not part of a record's value.
+        public virtual bool Equals(BindableRecordBase? other) => other is not null && EqualityContract == other.EqualityContract;
+
+        public override int GetHashCode() => EqualityContract.GetHashCode();
+    }
+
+    internal static class Bindable
+    {
+        internal static bool SetProperty<T>(object sender, PropertyChangedEventHandler? handler, ref T field, T value, string? propertyName)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
@@ -40,13 +42,8 @@ namespace GALMEZA.MVVM
             }
 
             field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            handler?.Invoke(sender, new PropertyChangedEventArgs(propertyName));
             return true;
         }
-
-        // Subscribers are not part of a record's value.
-        public virtual bool Equals(BindableRecordBase? other) => other is not null && EqualityContract == other.EqualityContract;
-
-        public override int GetHashCode() => EqualityContract.GetHashCode();
     }
 }
