@@ -11,12 +11,7 @@ namespace GALMEZA.Settings.Tests
 {
     public class ReaderTests
     {
-        private static string WriteFile(string content)
-        {
-            var path = Path.Combine(TestSetup.NewTemporaryFolder(), "map.json");
-            File.WriteAllText(path, content);
-            return path;
-        }
+        private static string WriteFile(string content) => TestSetup.WriteTemporaryFile("map.json", content);
 
         [Fact]
         public void GetIOMapping_ReadsDevicesWithTheirInputsAndOutputs()

@@ -17,8 +17,7 @@ namespace GALMEZA.Settings.Tests
 
         private static string Load(string json)
         {
-            var path = Path.Combine(TestSetup.NewTemporaryFolder(), "settings.json");
-            File.WriteAllText(path, json);
+            var path = TestSetup.WriteTemporaryFile("settings.json", json);
             Manager.Load(path);
             return path;
         }

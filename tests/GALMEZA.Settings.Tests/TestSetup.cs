@@ -24,5 +24,12 @@ namespace GALMEZA.Settings.Tests
             Directory.CreateDirectory(folder);
             return folder;
         }
+
+        internal static string WriteTemporaryFile(string name, string content)
+        {
+            var path = Path.Combine(NewTemporaryFolder(), name);
+            File.WriteAllText(path, content);
+            return path;
+        }
     }
 }

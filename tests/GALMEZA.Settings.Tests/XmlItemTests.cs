@@ -10,12 +10,7 @@ namespace GALMEZA.Settings.Tests
             "<Settings><Station id=\"1\" name=\"north\"><Port>COM1</Port></Station>"
             + "<Station id=\"2\" name=\"south\"><Port>COM3</Port></Station></Settings>";
 
-        private static string WriteFile(string content)
-        {
-            var path = Path.Combine(TestSetup.NewTemporaryFolder(), "settings.xml");
-            File.WriteAllText(path, content);
-            return path;
-        }
+        private static string WriteFile(string content) => TestSetup.WriteTemporaryFile("settings.xml", content);
 
         private static XmlItem<T> Item<T>(string name, string path, string nodePath, T defaultValue = default!,
             XmlErrorSettings? errorSettings = null, params AttributeItem[] filters)
