@@ -37,7 +37,7 @@ namespace GALMEZA.Settings.Tests
         [Fact]
         public void SecondInstance_HandsItsCommandLineToTheFirstOverThePipeAndExits()
         {
-            var pipeName = "galmeza-" + Guid.NewGuid().ToString("N");
+            var pipeName = "settings-pipe-" + Guid.NewGuid().ToString("N");
             // The example's mutex is named after its process, so this test is the first instance.
             using var mutex = new Mutex(true, "SettingsExample", out bool created);
             Assert.True(created);

@@ -20,7 +20,7 @@ namespace GALMEZA.Settings.Tests
 
         internal static string NewTemporaryFolder()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "galmeza-tests-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "settings-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }
