@@ -8,11 +8,7 @@ namespace GALMEZA.CommonModels
     public enum HardwareDeviceType
     {
         Unknown,
-        BarcodeScanner,
-        Printer,
-        IODevice,
-        Vision,
-        Cli
+        BarcodeScanner
     }
 
     /// <summary>
