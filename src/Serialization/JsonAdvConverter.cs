@@ -18,8 +18,12 @@ namespace GALMEZA.Settings.Serialization
     public class JsonAdvConverter : JsonConverter
     {
         private const char _nodeAppender = '.';
-        public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+        public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
             var jObj = JObject.Load(reader);
             // Needs a public parameterless constructor on the target type; every eligible property
             // is then overwritten from the JSON.
@@ -102,8 +106,8 @@ namespace GALMEZA.Settings.Serialization
         public override bool CanConvert(Type objectType)
         {
             return objectType.GetCustomAttributes(true)
-                     .OfType<JsonAdvConverter>()
-                     .Any();
+                     .OfType<JsonConverterAttribute>()
+                     .Any(x => x.ConverterType == typeof(JsonAdvConverter));
         }
         public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
         {

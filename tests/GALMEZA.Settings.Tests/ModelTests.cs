@@ -1,6 +1,7 @@
 using GALMEZA.CommonModels;
 using GALMEZA.Settings.Descriptors;
 using GALMEZA.Settings.Models;
+using GALMEZA.Settings.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -28,6 +29,9 @@ namespace GALMEZA.Settings.Tests
             Assert.Equal(("Printer", HardwareDeviceType.Unknown, false), (sparse.Name, sparse.DeviceType, sparse.Enabled));
             Assert.Empty(sparse.Data);
             Assert.Empty(sparse.NestIndexes);
+
+            Assert.True(new JsonAdvConverter().CanConvert(typeof(HardwareSerializableDescriptor)));
+            Assert.False(new JsonAdvConverter().CanConvert(typeof(ModelTests)));
         }
 
         [Fact]
