@@ -342,10 +342,18 @@ public record SettingsManager : SerializableBaseSettings
 
         _filepath = path;
         // This is set before Reload so that Reload's guard passes. If reading the file then fails,
-        // the new path is kept and IsInitialized stays true.
+        // IsInitialized goes back to false, so Save and Reload throw until a Load succeeds.
         IsInitialized = true;
 
-        Reload();
+        try
+        {
+            Reload();
+        }
+        catch
+        {
+            IsInitialized = false;
+            throw;
+        }
     }
 
     /// <summary>Reloads the settings content from the previously loaded file path.</summary>
