@@ -61,22 +61,13 @@ namespace GALMEZA.Settings.Descriptors
                                             string connection, IReadOnlyList<int> nestIndexes, Dictionary<string, object> data = null)
             : this(false)
         {
-
-            var deviceTypeCopy = deviceType;
-            var idCopy = id;
-            var nameCopy = name;
-            var dataCopy = data;
-            var enabledCopy = enabled;
-            var nestIndexesCopy = nestIndexes.ToList();
-            var connectionCopy = connection;
-
-            DeviceType = deviceTypeCopy;
-            Id = idCopy;
-            Name = nameCopy;
-            Data = dataCopy;
-            Enabled = enabledCopy;
-            NestIndexes = nestIndexesCopy;
-            ConnectionStr = connectionCopy;
+            DeviceType = deviceType;
+            Id = id;
+            Name = name;
+            Data = data;
+            Enabled = enabled;
+            NestIndexes = nestIndexes.ToList();
+            ConnectionStr = connection;
         }
 
         public HardwareSerializableDescriptor(IHardwareSerializableDescriptor basedOn) : this(false)
