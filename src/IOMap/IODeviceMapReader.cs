@@ -34,9 +34,9 @@ namespace GALMEZA.Settings.IOMap
         #region PUBLIC METHODS
         public IEnumerable<IODeviceMap> GetIOMapping()
         {
-            var json2 = File.ReadAllText(this.Filepath);
+            var json = File.ReadAllText(this.Filepath);
             // Throws when the root is not an array. An empty array yields an empty collection.
-            var node = JArray.Parse(json2);
+            var node = JArray.Parse(json);
             if (node is null)
             {
                 throw new InvalidOperationException($"Could not read any valid json node from file with path '{this.Filepath}'.");

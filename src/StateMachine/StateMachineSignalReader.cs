@@ -50,9 +50,9 @@ namespace GALMEZA.Settings.StateMachine
         #region PUBLIC METHODS
         public ReadOnlyDictionary<int, StateMachineSignal> GetSignalMap()
         {
-            var json2 = File.ReadAllText(this.Filepath);
+            var json = File.ReadAllText(this.Filepath);
             // JArray.Parse throws when the root of the file is not an array.
-            var jArray = JArray.Parse(json2);
+            var jArray = JArray.Parse(json);
             if (jArray == null)
             {
                 throw new InvalidOperationException($"Could not read any valid json node from file with path '{this.Filepath}'.");
