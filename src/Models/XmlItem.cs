@@ -523,7 +523,7 @@ namespace GALMEZA.Settings.Models
                 if (typeof(T) == typeof(bool))
                 {
                     var parsedInt = Parse<int>(value);
-                    return (T)(object)(bool)(parsedInt != 0);
+                    return (T)(object)(parsedInt != 0);
                 }
 
                 throw;

@@ -163,7 +163,7 @@ namespace GALMEZA.Settings.Serialization
             {
                 return parent;
             }
-            return parent.SelectToken(relativePath, errorWhenNoMatch); ;
+            return parent.SelectToken(relativePath, errorWhenNoMatch);
         }
         private static JsonPropertyAttribute? GetJsonPropertyAttr(PropertyInfo prop)
         {
