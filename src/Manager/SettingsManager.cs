@@ -491,14 +491,14 @@ public record SettingsManager : SerializableBaseSettings
         RawContentObj = mergedContent;
 
         // Update derived panel-execution cache node to be the current state.
-        PanelExecution = mergedContent.SelectToken("app-testExecutive.panelExecution")?.DeepClone();
+        PanelExecution = mergedContent.SelectToken(PanelSettings.ExecutionPath)?.DeepClone();
 
         // This is refreshed only when barcode settings exist. The deep clones keep the cached
         // nodes separate from RawContentObj, and a missing path yields null.
         if (BarcodeSettings is not null)
         {
             BarcodeSettings.PanelScanSettings = mergedContent
-                .SelectToken("app-testExecutive.barcode.panelScanSettings")?.DeepClone();
+                .SelectToken(PanelSettings.ScanPath)?.DeepClone();
         }
     }
 
